@@ -53,6 +53,11 @@ public class OpeningMenu : MonoBehaviour
             new SFB.ExtensionFilter("Sound Files", "mp3", "wav" ),
         };
         var paths = SFB.StandaloneFileBrowser.OpenFilePanel("Open File", "", extensions, false);
+        onSongChosen(paths);
+    }
+
+    public void onSongChosen(string[] paths)
+    {
         if (paths == null || paths.Length == 0)
         {
             return;

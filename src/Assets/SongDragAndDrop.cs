@@ -18,6 +18,7 @@ public class SongDragAndDrop : MonoBehaviour
     void OnDisable()
     {
         UnityDragAndDropHook.UninstallHook();
+        UnityDragAndDropHook.OnDroppedFiles -= OnFiles;
     }
     private void OnFiles(List<string> aFiles, POINT aPos)
     {
@@ -28,6 +29,7 @@ public class SongDragAndDrop : MonoBehaviour
         menu.songPath = filepath;
         menu.songTitle.text = Path.GetFileName(filepath);
         menu.analyzeButton.gameObject.SetActive(false);
+        menu.onSongChosen(new[] { filepath });
         log.Add(filepath);
     }
 }
