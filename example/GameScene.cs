@@ -38,8 +38,9 @@ public class GameScene
         indicator.AddComponent<Renderer>().sharedMaterial = new Material();
 
         GameObject game = new GameObject("GameController");
-        game.AddComponent<AudioSource>();
+        AudioSource song = game.AddComponent<AudioSource>();
         controller = game.AddComponent<GameController>();
+        controller.audioSource = song;
         controller.rows = 4;
         controller.columns = 6;
         controller.radius = 2f;

@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
-        static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         // One frame: audio time, Start and Update, coroutines, then the frame's destroys and scene load.
         public static void RunFrame(float deltaTime)
@@ -56,7 +56,7 @@ namespace UnityEngine
 
         internal static void Call(MonoBehaviour behaviour, string name)
         {
-            string key = behaviour.GetType().FullName + "." + name;
+            (Type, string) key = (behaviour.GetType(), name);
             if (!methods.TryGetValue(key, out MethodInfo method))
             {
                 method = behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);

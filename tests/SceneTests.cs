@@ -132,9 +132,12 @@ public class SceneTests
     public void ADroppedSongIsImportedNamedAndAnalyzed()
     {
         Play.Load();
+        SongDragAndDrop before = Play.scene.menu.GetComponent<SongDragAndDrop>();
+        GameScene.Load();
         string song = Play.WriteClicks("dropped", Play.Beats(6));
         UnityDragAndDropHook.Drop(new List<string> { song }, new POINT(10, 10));
         Play.Step(3f);
+        Assert.Empty(before.log);
         Assert.Equal("dropped.wav", Play.scene.menu.songTitle.text);
         Assert.True(Play.Shows(Play.scene.menu.analyzeButton));
 
