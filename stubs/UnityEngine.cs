@@ -123,8 +123,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         public static T Instantiate<T>(T original) where T : Object
         {
             Transform transform = original is GameObject gameObject ? gameObject.transform : (original as Component).transform;
