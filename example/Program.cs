@@ -113,10 +113,11 @@ public static class Program
     static void frame()
     {
         GameScene scene = GameScene.current;
-        foreach (RaycastVRShooter hand in new[] { scene.leftHand, scene.rightHand })
+        RaycastVRShooter[] hands = autoAim ? new[] { scene.leftHand, scene.rightHand } : new RaycastVRShooter[0];
+        foreach (RaycastVRShooter hand in hands)
         {
             TargetMove target = targets().FirstOrDefault(candidate => candidate.onBeat && candidate.handNumber == hand.handNumber);
-            if (autoAim && target != null)
+            if (target != null)
             {
                 scene.fire(hand, target);
             }
