@@ -34,6 +34,7 @@ public class GameScene
         GameObject target = new GameObject("Target", true);
         target.AddComponent<Renderer>().sharedMaterial = new Material();
         target.AddComponent<SphereCollider>().radius = 0.15f;
+        target.AddComponent<AudioSource>();
         GameObject indicator = new GameObject("Indicator", true);
         indicator.AddComponent<Renderer>().sharedMaterial = new Material();
 

@@ -727,9 +727,14 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
+            if (!url.StartsWith("file://"))
+            {
+                error = "Unsupported URL: " + url;
+                return;
+            }
             try
             {
-                bytes = File.ReadAllBytes(url.StartsWith("file://") ? new Uri(url).LocalPath : url);
+                bytes = File.ReadAllBytes(url.Substring("file://".Length));
             }
             catch (Exception e)
             {

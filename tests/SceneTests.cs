@@ -91,11 +91,18 @@ public class SceneTests
         Play.SelectAndAnalyze(Play.WriteClicks("shots", Play.Beats(14)));
         GameScene scene = Play.scene;
         scene.menu.onPlayClick();
-        while (targets.Length == 0)
+        while (targets.Length < 2)
         {
             Play.Step(Play.frameTime);
         }
         TargetMove target = targets[0];
+
+        // A target thrown with moveInTime plays its sound where it lands and goes
+        TargetMove thrown = targets[1];
+        thrown.StartCoroutine(thrown.moveInTime(thrown.transform.position, Vector3.zero, 0.05f));
+        Play.Step(0.2f);
+        Assert.True(thrown == null);
+
         RaycastVRShooter own = target.handNumber == scene.controller.leftIdicator ? scene.leftHand : scene.rightHand;
         RaycastVRShooter other = own == scene.leftHand ? scene.rightHand : scene.leftHand;
         scene.fire(own, target);

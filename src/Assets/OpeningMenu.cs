@@ -114,7 +114,8 @@ public class OpeningMenu : MonoBehaviour
     }
     public IEnumerator ImportWav(string path)
     {
-        WWW www = new WWW(path);
+        WWW www = new WWW("file://" + path);
+        yield return www;
         if (www.error != null)
             Debug.Log(www.error);
         else

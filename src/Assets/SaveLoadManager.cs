@@ -127,6 +127,16 @@ public class SerializableOnset
         this.threshold = threshold;
         this.prunedSpectralFlux = prunedSpectralFlux;
         this.frequency = frequency;
+        this.pitch = pitch;
+        this.timeFromLastOnset = timeFromLastOnset;
+        this.timeToNextOnset = timeToNextOnset;
+        this.position = (SerializableVector3)pos;
+        this.rowIndex = rowIndex;
+        this.colIndex = colIndex;
+        this.intensity = intensity;
+        this.speed = speed;
+        this.sampleIndex = sampleIndex;
+        this.avgBPM = avgBPM;
     }
 
     public SerializableOnset()

@@ -187,7 +187,7 @@ public class TargetMove : MonoBehaviour
             yield return null;
         }
 
-        soundEffect.Play();
+        audioSource.Play();
 
         //gets rid of the object
         Destroy(gameObject, 0.1f);
