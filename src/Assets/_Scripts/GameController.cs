@@ -283,9 +283,9 @@ public class GameController : MonoBehaviour
                 float yCoord;
                 float zCoord;
                 Vector3 rotPos;
-                xCoord = radius * Mathf.Sin(.017453292f * firstRow) * Mathf.Cos(.017453292f * curCol);
-                yCoord = radius * Mathf.Cos(firstRow * .017453292f);
-                zCoord = radius * Mathf.Sin(.017453292f * firstRow) * Mathf.Sin(.017453292f * curCol);
+                xCoord = radius * Mathf.Sin(Mathf.Deg2Rad * firstRow) * Mathf.Cos(Mathf.Deg2Rad * curCol);
+                yCoord = radius * Mathf.Cos(firstRow * Mathf.Deg2Rad);
+                zCoord = radius * Mathf.Sin(Mathf.Deg2Rad * firstRow) * Mathf.Sin(Mathf.Deg2Rad * curCol);
                 rotPos = new Vector3(xCoord, yCoord, zCoord);
                 GameObject temp;
                 temp = Instantiate(targetIndicator, rotPos, Quaternion.FromToRotation(Vector3.up, rotPos));
