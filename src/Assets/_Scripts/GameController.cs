@@ -355,7 +355,7 @@ public class GameController : MonoBehaviour
                     {
 
                         float timeTillAudio = startDelay - currentTimeCheck;
-                        Debug.Log("Song starts in " + timeTillAudio + " seconds"); ;
+                        Debug.Log("Song starts in " + timeTillAudio + " seconds");
                         float testDistance = (constantRate) * timeTillAudio + getTotalDistance(0, sampleIndex);
                         Vector3 spawnPoint = endPosition + (endPosition.normalized) * (testDistance);
 
@@ -764,7 +764,7 @@ public class GameController : MonoBehaviour
             rms += spectrum[i] * spectrum[i];
         }
 
-        rms = rms / 512;
+        rms = rms / spectrum.Length;
 
         rms = Mathf.Sqrt(rms);
 
@@ -939,7 +939,7 @@ public class GameController : MonoBehaviour
 
             Debug.Log(allSamples.Length);
 
-            int fftSize = (int)1024;
+            int fftSize = 1024;
 
             int fftNum = allSamples.Length / fftSize;
 
